@@ -1,0 +1,15 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+
+namespace MyUtilSpace
+{
+	class CompareAsString : IComparer
+	{
+		public int Compare(Object x, Object y)
+		{
+			return string.Compare(x.ToString(), y.ToString());
+		}
+
+	}
+}
