@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace MyUtilSpace
 {
-	class CompareAsNum : IComparer
+	public class CompareAsNum : IComparer
 	{
 		public int Compare(Object x, Object y)
 		{

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace MyUtilSpace
 {
-	class CompareAsString : IComparer
+	public class CompareAsString : IComparer
 	{
 		public int Compare(Object x, Object y)
 		{

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace MyUtilSpace
 {
-	class SorterAsNum : IComparer
+	public class SorterAsNum : IComparer
 	{
 		public int m_nIndex = 1;
 

@@ -1,0 +1,34 @@
+using System.IO;
+using MyUtilSpace;
+using Xunit;
+
+namespace MyUtil.Tests
+{
+	public class TextFileTests
+	{
+		[Fact]
+		public void WriteAppendRead()
+		{
+			string strPath = Path.Combine(Path.GetTempPath(), "myutil_text_" + System.Guid.NewGuid() + ".txt");
+			Assert.True(Util1.WriteStringToFile("first line\r\n", strPath));
+			Assert.True(Util1.AppendStringToFile("second line", strPath));
+			string strText = null;
+			Assert.True(Util1.ReadTextFileToString(ref strText, strPath));
+			Assert.Equal("first line\r\nsecond line" + System.Environment.NewLine, strText);
+			File.Delete(strPath);
+		}
+
+		[Fact]
+		public void WriteToMissingFolder_SaysWhyAndFails()
+		{
+			string strPath = Path.Combine(Path.GetTempPath(), "myutil_no_such_folder", "a.txt");
+			using (MessageBoxCloser closer = new MessageBoxCloser())
+			{
+				Assert.False(Util1.WriteStringToFile("x", strPath));
+				Assert.False(Util1.AppendStringToFile("x", strPath));
+				Assert.Equal(2, closer.m_arrTexts.Count);
+				Assert.Contains("myutil_no_such_folder", closer.m_arrTexts[0]);
+			}
+		}
+	}
+}
