@@ -20,6 +20,8 @@ namespace MyUtil.Tests
 		{
 			m_timer.Interval = 50;
 			m_timer.Tick += OnTick;
+			// Mono keeps a timer only on a thread that has its message queue already
+			Application.DoEvents();
 			m_timer.Start();
 		}
 
