@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
-using Xunit;
-
-// The library keeps its settings in statics: its tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MyUtil.Tests
 {
