@@ -49,7 +49,7 @@ namespace System.Data.OleDb
 			}
 		}
 
-		public static string JetToSqlite(string strSql)
+		private static string JetToSqlite(string strSql)
 		{
 			Match top = Regex.Match(strSql, @"^(\s*SELECT\s+)TOP\s+(\d+)\s+(.*?)[\s;]*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 			if (top.Success)

@@ -329,6 +329,9 @@ namespace MyUtil.Tests
 			string[] arrVals = new string[] { "SELECT NAME, VALUE FROM UTIL WHERE VALUE = 42" };
 			Assert.True(UtilThisApp.DoCommandsGeneral(false, false, false, "Other", "", ref nErrorCode, ref m_strError, null, null, ref m_arrRes, ref m_nRowsAffected, arrVals, ref m_arrArrVals, ref m_arrTitles));
 			Assert.Equal(new object[] { "Other", 42 }, (object[])m_arrArrVals[0][0]);
+			ModulesBitArray.m_ModuleNames[5] = null;
+			Assert.True(ModulesBitArray.LoadModulesNames(false, "Main", ""));
+			Assert.Equal("Reports", ModulesBitArray.m_ModuleNames[5]);
 
 			OleDbDataReader rd = null;
 			Assert.True(UtilThisApp.GetRecords_local("SELECT ProductName, PType, NULL AS Empty FROM ProductTable WHERE ProductID = 1", ref rd));
