@@ -196,7 +196,8 @@ namespace PaServerStub
 
 		private OleDbConnection OpenDb(string strDbName, string strCodedPassword)
 		{
-			if (!File.Exists(m_strDataDir + strDbName + ".mdb"))
+			// the file that OpenAccessDatabase opens, checked first: a server shows no message box
+			if (!File.Exists(m_strDataDir + strDbName + (strDbName.IndexOf(".") < 0 ? ".mdb" : "")))
 			{
 				throw new Exception("No such database: " + strDbName);
 			}

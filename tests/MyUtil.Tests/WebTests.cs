@@ -61,6 +61,7 @@ namespace MyUtil.Tests
 			Assert.Contains("NoTable", m_strError);
 			Assert.False(UtilWeb.DoCommandsGeneral_Web(false, ref m_nErrorCode, ref m_strError, null, null, ref m_arrRes, "Other", "", ref m_nRowsAffected, new string[] { "SELECT 1" }, ref m_arrArrVals, ref m_arrTitles));
 			Assert.Equal("No such database: Other", m_strError);
+			Assert.True(UtilWeb.DoCommandsGeneral_Web(false, ref m_nErrorCode, ref m_strError, null, null, ref m_arrRes, "Main.mdb", "", ref m_nRowsAffected, new string[] { "SELECT 1" }, ref m_arrArrVals, ref m_arrTitles));
 		}
 
 		[Fact]
