@@ -23,7 +23,7 @@ namespace MyUtil.Tests
 
 		private void OnTick(object sender, EventArgs e)
 		{
-			foreach (Form form in new List<Form>(CopyOpenForms()))
+			foreach (Form form in CopyOpenForms())
 			{
 				if (form.GetType().Name.Contains("MessageBox"))
 				{
@@ -34,7 +34,7 @@ namespace MyUtil.Tests
 			}
 		}
 
-		private static IEnumerable<Form> CopyOpenForms()
+		private static List<Form> CopyOpenForms()
 		{
 			List<Form> arrForms = new List<Form>();
 			foreach (Form form in Application.OpenForms)
