@@ -392,7 +392,7 @@ namespace MyUtilSpace
                                         decimal nSSN = Util1.ConvertToDecimal(arrStrSql[seq]);
                                         //
                                         myCommand.CommandText = string.Format(
-                                            "select pass from ssn where sn={0} and ssn={0}",
+                                            "select pass from ssn where ssn={0}",
                                             nSSN);
                                         oo = myCommand.ExecuteScalar();
                                         //

@@ -32,7 +32,7 @@ namespace MyUtilSpace
 
 		public static bool CheckEmptyControl (Control obj)
 		{
-			obj.Text.Trim();
+			obj.Text = obj.Text.Trim();
 			if (obj.Text.Length == 0) {
 				obj.Focus();
 				if (MyValues.m_formParent == null)
@@ -374,7 +374,7 @@ namespace MyUtilSpace
 
 		public static bool CheckNumberControl (Control obj, bool bSetEmptyToZero)
 		{
-			obj.Text.Trim();
+			obj.Text = obj.Text.Trim();
 			if (obj.Text.Length == 0) {
 				if (bSetEmptyToZero == true)
 					obj.Text = "0";
@@ -397,7 +397,7 @@ namespace MyUtilSpace
 
 		public static bool CheckCurrencyControl (Control obj, bool bSetEmptyToZero)
 		{
-			obj.Text.Trim();
+			obj.Text = obj.Text.Trim();
 			if (obj.Text.Length == 0) {
 				if (bSetEmptyToZero == true)
 					obj.Text = "0";
@@ -421,7 +421,7 @@ namespace MyUtilSpace
 
 		public static bool CheckCurrencyControl2 (Control obj, string strDefaultText)
 		{
-			obj.Text.Trim();
+			obj.Text = obj.Text.Trim();
 			if (obj.Text.Length == 0) {
 				obj.Text = strDefaultText;
 				return true;
@@ -808,6 +808,7 @@ namespace MyUtilSpace
 					MessageBox.Show(e.Message);
 				else
 					MessageBox.Show(MyValues.m_formParent, e.Message);
+				return false;
 			}
 			return true;
 		}

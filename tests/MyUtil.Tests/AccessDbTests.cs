@@ -24,8 +24,7 @@ namespace MyUtil.Tests
 		{
 			TestDb.Create(m_strDir, "Main",
 				"INSERT INTO ProductTable (ProductName, ProductVersion, PType, ModuleNumber) VALUES ('Designer', '21.3.1', 1, 1), ('Reports', '21.3.1', 1, 5), ('ABC', '21.3.1', 2, 0)",
-				"INSERT INTO OrderTable VALUES ('INV0099', 7, '2026-01-05'), ('INV0100', 7, '2026-02-01'), ('INV0101', 9, '2026-01-01')",
-				"INSERT INTO ssn VALUES (8256, 8256, 'pw')");
+				"INSERT INTO OrderTable VALUES ('INV0099', 7, '2026-01-05'), ('INV0100', 7, '2026-02-01'), ('INV0101', 9, '2026-01-01')");
 			Assert.True(CUtilAccessDB.OpenAccessDatabase(ref m_pDB, m_strDir, "Main", ""));
 			UtilThisApp.m_pDB = null;
 			UtilThisApp.m_bServerDB = false;
@@ -133,14 +132,16 @@ namespace MyUtil.Tests
 		[Fact]
 		public void Command3003_ChecksThePassword()
 		{
+			decimal nSSN = new SerialNumberUtils().GenerateNewSSN(0x00001048, 1);
+			Assert.True(Run(new string[] { string.Format("INSERT INTO ssn VALUES ({0}, {1}, 'pw')", 0x00001048, nSSN) }, new int[] { 0 }));
 			string strPass = CoderDecoderClass.CodeString(CodeType.Type1, "pw");
-			Assert.True(Run(new string[] { strPass, "8256" }, new int[] { 3002, 3003 }));
+			Assert.True(Run(new string[] { strPass, nSSN.ToString() }, new int[] { 3002, 3003 }));
 			Assert.Equal(3004, m_arrRes[1]);
-			Assert.False(Run(new string[] { CoderDecoderClass.CodeString(CodeType.Type1, "bad"), "8256" }, new int[] { 3002, 3003 }));
+			Assert.False(Run(new string[] { CoderDecoderClass.CodeString(CodeType.Type1, "bad"), nSSN.ToString() }, new int[] { 3002, 3003 }));
 			Assert.Equal("Invalid password. Error #5567", m_strError);
 			Assert.False(Run(new string[] { strPass, "1" }, new int[] { 3002, 3003 }));
 			Assert.Equal("Invalid password. Error #5568", m_strError);
-			Assert.False(Run(new string[] { "8256" }, new int[] { 3003 }));
+			Assert.False(Run(new string[] { nSSN.ToString() }, new int[] { 3003 }));
 			Assert.Equal("Invalid password. Error #5569", m_strError);
 		}
 

@@ -48,11 +48,11 @@ namespace MyUtil.Tests
 		{
 			m_textBox.Text = "x";
 			Assert.True(Util1.CheckEmptyControl(m_textBox));
-			AssertRefused(Util1.CheckEmptyControl, "", "can not be Empty");
+			AssertRefused(Util1.CheckEmptyControl, "   ", "can not be Empty");
 
 			m_textBox.Text = "42";
 			Assert.True(Util1.CheckNumberControl(m_textBox, false));
-			m_textBox.Text = "";
+			m_textBox.Text = "  ";
 			Assert.True(Util1.CheckNumberControl(m_textBox, true));
 			Assert.Equal("0", m_textBox.Text);
 			AssertRefused(c => Util1.CheckNumberControl(c, true), "4.5", "format");

@@ -19,14 +19,16 @@ namespace MyUtil.Tests
 		}
 
 		[Fact]
-		public void WriteToMissingFolder_SaysWhyAndFails()
+		public void WriteOrReadInMissingFolder_SaysWhyAndFails()
 		{
 			string strPath = Path.Combine(Path.GetTempPath(), "myutil_no_such_folder", "a.txt");
 			using (MessageBoxCloser closer = new MessageBoxCloser())
 			{
 				Assert.False(Util1.WriteStringToFile("x", strPath));
 				Assert.False(Util1.AppendStringToFile("x", strPath));
-				Assert.Equal(2, closer.m_arrTexts.Count);
+				string strText = null;
+				Assert.False(Util1.ReadTextFileToString(ref strText, strPath));
+				Assert.Equal(3, closer.m_arrTexts.Count);
 				Assert.Contains("myutil_no_such_folder", closer.m_arrTexts[0]);
 			}
 		}
