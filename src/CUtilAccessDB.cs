@@ -59,6 +59,24 @@ namespace MyUtilSpace
             return true;
         }
         //
+        // the command runs strSql formatted with arrArgs; a quoted text that holds a {n} goes as a ? parameter
+        public static void SetCommandSql(OleDbCommand myCommand, string strSql, Object[] arrArgs)
+        {
+            myCommand.Parameters.Clear();
+            myCommand.CommandText = string.Format(System.Text.RegularExpressions.Regex.Replace(strSql,
+                "'((?:[^']|'')*)'|\"((?:[^\"]|\"\")*)\"",
+                delegate(System.Text.RegularExpressions.Match match)
+                {
+                    if (match.Value.IndexOf('{') < 0)
+                    {
+                        return match.Value;
+                    }
+                    string strText = match.Groups[1].Success ? match.Groups[1].Value.Replace("''", "'") : match.Groups[2].Value.Replace("\"\"", "\"");
+                    myCommand.Parameters.AddWithValue("?", string.Format(strText, arrArgs));
+                    return "?";
+                }), arrArgs);
+        }
+        //
         private static bool RunInnerLoop(
             ref OleDbCommand myCommand,
             string[] arrStrSql,
@@ -90,19 +108,20 @@ namespace MyUtilSpace
                             arrReturnSqlResults[seq] = 0;
                             continue; // no sql
                         }
-                        strSqlApplied = string.Format(arrStrSql[seq],
-                            bResultsIsParams ? arrReturnSqlResults : arrParams);
+                        Object[] arrArgs = bResultsIsParams ? arrReturnSqlResults : arrParams;
+                        strSqlApplied = string.Format(arrStrSql[seq], arrArgs);
+                        myCommand.Parameters.Clear();
                         //
                         if (arrSqlType[seq] == 0)
                         {
-                            myCommand.CommandText = strSqlApplied;
+                            SetCommandSql(myCommand, arrStrSql[seq], arrArgs);
                             nNumRows = myCommand.ExecuteNonQuery();
                             arrReturnSqlResults[seq] = nNumRows;
                             nRowsAffected = nRowsAffected + nNumRows;
                         }
                         else if (arrSqlType[seq] < 1000)
                         {
-                            myCommand.CommandText = strSqlApplied;
+                            SetCommandSql(myCommand, arrStrSql[seq], arrArgs);
                             oo = myCommand.ExecuteScalar();
                             if (oo != null)
                             {
@@ -198,7 +217,7 @@ namespace MyUtilSpace
                             string strRes = "";
                             int nRealRowNum = 0;
                             int nNumCols = arrSqlType[seq] - 1000;
-                            myCommand.CommandText = strSqlApplied;
+                            SetCommandSql(myCommand, arrStrSql[seq], arrArgs);
                             rd = myCommand.ExecuteReader(CommandBehavior.KeyInfo);
                             if (rd.FieldCount > 0)
                             {
@@ -265,7 +284,7 @@ namespace MyUtilSpace
                         {
                             arrReturnSqlResults[seq] = "";
                             int nNumAddnlCols = arrSqlType[seq] - 2000;
-                            myCommand.CommandText = strSqlApplied;
+                            SetCommandSql(myCommand, arrStrSql[seq], arrArgs);
                             rd = myCommand.ExecuteReader(CommandBehavior.KeyInfo);
 
                             System.Collections.ArrayList arrArr = new System.Collections.ArrayList();
@@ -522,7 +541,7 @@ namespace MyUtilSpace
                             }
                             else if (nMode == 4001)
                             {
-                                myCommand.CommandText = strSqlApplied;
+                                SetCommandSql(myCommand, arrStrSql[seq], arrArgs);
                                 oo = myCommand.ExecuteScalar();
                                 if (oo != null)
                                     strErrorMessage = oo.ToString();
@@ -691,7 +710,7 @@ namespace MyUtilSpace
                             arrReturnSqlResults);
                         if (strReplace.Length != 0)
                         {
-                            myCommand.CommandText = strReplace;
+                            SetCommandSql(myCommand, arrStrSqlVals[seq], arrReturnSqlResults);
                             rd = myCommand.ExecuteReader(CommandBehavior.KeyInfo);
                             nCol = rd.FieldCount;
                             if (nCol != 0)
@@ -1598,7 +1617,7 @@ namespace MyUtilSpace
                     bool bAdd = true;
                     if (!bAddOnly)
                     {
-                        myCommand.CommandText = string.Format(strTestAddUpdate, arrObj);
+                        SetCommandSql(myCommand, strTestAddUpdate, arrObj);
                         if (myCommand.ExecuteScalar() != null)
                         {
                             bAdd = false;
@@ -1614,26 +1633,26 @@ namespace MyUtilSpace
                     if (bAdd)
                     {
                         // add the record
-                        myCommand.CommandText = string.Format(strAddSql, arrObj);
+                        SetCommandSql(myCommand, strAddSql, arrObj);
                         int rowsAffectedInitial = myCommand.ExecuteNonQuery();
                         nNumRowsAffected = nNumRowsAffected+rowsAffectedInitial;
                         //
                         if(strReturnOnAdd != null && strReturnOnAdd.Length > 0)
                         {
                             
-                            myCommand.CommandText = string.Format(strReturnOnAdd, arrObj);
+                            SetCommandSql(myCommand, strReturnOnAdd, arrObj);
                             oo = myCommand.ExecuteScalar();
                         }
                     }
                     else
                     {
                         // update the record
-                        myCommand.CommandText = string.Format(strUpdateSql, arrObj);
+                        SetCommandSql(myCommand, strUpdateSql, arrObj);
                         int rowsAffectedInitialUpdate = myCommand.ExecuteNonQuery();
                         nNumRowsAffected = nNumRowsAffected + rowsAffectedInitialUpdate;
                         if(strReturnOnUpdate != null && strReturnOnUpdate.Length > 0)
                         {
-                            myCommand.CommandText = string.Format(strReturnOnUpdate, arrObj);
+                            SetCommandSql(myCommand, strReturnOnUpdate, arrObj);
                             oo = myCommand.ExecuteScalar();
                         }
                     }

@@ -272,7 +272,9 @@ namespace PaServerStub
 				b.Write((long)arrStrSqlVals.Length);
 				for (int i = 0; i < arrStrSqlVals.Length; i++)
 				{
-					WriteTable(pDB, string.Format(arrStrSqlVals[i], arrResults), ref ms, ref b);
+					OleDbCommand command = pDB.CreateCommand();
+					CUtilAccessDB.SetCommandSql(command, arrStrSqlVals[i], arrResults);
+					WriteTable(command, ref ms, ref b);
 				}
 				b.Write(nRowsAffected);
 				return ms.ToArray();
@@ -283,13 +285,11 @@ namespace PaServerStub
 			}
 		}
 
-		private static void WriteTable(OleDbConnection pDB, string strSql, ref MemoryStream ms, ref BinaryWriter b)
+		private static void WriteTable(OleDbCommand command, ref MemoryStream ms, ref BinaryWriter b)
 		{
 			OleDbDataReader rd = null;
-			if (strSql.Length != 0)
+			if (command.CommandText.Length != 0)
 			{
-				OleDbCommand command = pDB.CreateCommand();
-				command.CommandText = strSql;
 				rd = command.ExecuteReader(CommandBehavior.KeyInfo);
 			}
 			CUtilAccessDB.SerializeDB(rd, ref ms, ref b);
@@ -308,7 +308,9 @@ namespace PaServerStub
 				MemoryStream ms = new MemoryStream();
 				ms.Write(Encoding.ASCII.GetBytes(strCommand), 0, strCommand.Length);
 				BinaryWriter b = new BinaryWriter(ms, Encoding.Unicode);
-				WriteTable(pDB, map.Get("command"), ref ms, ref b);
+				OleDbCommand command = pDB.CreateCommand();
+				command.CommandText = map.Get("command");
+				WriteTable(command, ref ms, ref b);
 				return ms.ToArray();
 			}
 			finally

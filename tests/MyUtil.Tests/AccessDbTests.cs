@@ -118,6 +118,16 @@ namespace MyUtil.Tests
 		}
 
 		[Fact]
+		public void Commands_QuotedTextOfEarlierResultsAndRows_GoesAsItIs()
+		{
+			Assert.True(Run(new string[] { "UPDATE ProductTable SET ProductName = 'Bob''s' WHERE ProductID = 1", "SELECT ProductName FROM ProductTable WHERE ProductID = 1",
+				"INSERT INTO UTIL VALUES ('{1}', 3)", "SELECT ProductID, ProductName FROM ProductTable WHERE ProductID = 1", "INSERT INTO UTIL VALUES ('Row {1}', {0})" },
+				new int[] { 0, 1, 0, 2001, 0 }, "SELECT VALUE FROM UTIL WHERE NAME = \"{1}\""));
+			Assert.Equal(new object[] { 3 }, (object[])m_arrArrVals[0][0]);
+			Assert.Equal(1, Scalar("SELECT VALUE FROM UTIL WHERE NAME = 'Row Bob''s'"));
+		}
+
+		[Fact]
 		public void Command3001_NewSSNFromTheCounter()
 		{
 			decimal nSN = 0x00001048;
@@ -186,7 +196,7 @@ namespace MyUtil.Tests
 		[Fact]
 		public void SynchronizeDBTable_AddsThenUpdates()
 		{
-			ArrayList rows = new ArrayList(new object[] { new object[] { 10, "Cloud" }, new object[] { 1, "Designer 2" } });
+			ArrayList rows = new ArrayList(new object[] { new object[] { 10, "Cloud's" }, new object[] { 1, "Designer \"2\"'s" } });
 			ArrayList arrReturn = null;
 			int nRows = 0;
 			Assert.True(CUtilAccessDB.SynchronizeDBTable(ref m_pDB, "ProductTable",
@@ -195,7 +205,8 @@ namespace MyUtil.Tests
 				ref rows, ref arrReturn, false, ref nRows));
 			Assert.Equal(2, nRows);
 			Assert.Equal(new object[] { 10, "updated" }, arrReturn.ToArray());
-			Assert.Equal("Designer 2", Scalar("SELECT ProductName FROM ProductTable WHERE ProductID = 1"));
+			Assert.Equal("Designer \"2\"'s", Scalar("SELECT ProductName FROM ProductTable WHERE ProductID = 1"));
+			Assert.Equal("Cloud's", Scalar("SELECT ProductName FROM ProductTable WHERE ProductID = 10"));
 		}
 
 		private OleDbDataReader ReadProducts()
