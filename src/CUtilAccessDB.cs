@@ -734,9 +734,9 @@ namespace MyUtilSpace
                                     arrObjT = null;
                                     nRow++;
                                 }
-                                rd.Close();
-                                rd = null;
                             }
+                            rd.Close();
+                            rd = null;
                         }
                     }
                 }

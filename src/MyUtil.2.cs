@@ -44,6 +44,8 @@ namespace MyUtilSpace
 		{
 			string strX = (string)((object[])x)[m_nActiveCol];
 			string strY = (string)y;
+			if (strX == null)
+				strX = "";
 			return strX.CompareTo (strY);
 		}
 
@@ -143,6 +145,8 @@ namespace MyUtilSpace
 						t_arrRow [k] = t_obj;
 				}
 			}
+			m_nRowCount = nRow;
+			Array.Resize (ref m_ptrArrData, nRow);
 
 			return true;
 		}

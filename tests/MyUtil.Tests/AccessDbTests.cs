@@ -290,6 +290,12 @@ namespace MyUtil.Tests
 			Assert.Equal("3", data.GetCellData_String(2, 0));
 			Assert.Null(data.GetCellData(3, 0));
 			Assert.Equal("", data.GetCellData_String(0, 2));
+			Assert.True(UtilThisApp.GetRecords_local("SELECT ProductID, ProductName FROM ProductTable", ref rd));
+			Assert.True(data.Initialize(rd, 10));
+			rd.Close();
+			data.Sort(0, true);
+			Assert.Equal(3, data.GetRows());
+			Assert.Equal("Designer", data.GetCellData(2, 1));
 
 			Assert.True(UtilThisApp.GetRecords_local("SELECT ProductID FROM ProductTable WHERE ProductID = 0", ref rd));
 			Assert.False(data.Initialize(rd, 1));

@@ -89,6 +89,7 @@ namespace MyUtil.Tests
 			Assert.Equal("a", ((object[])rows[0])[0]);
 			Assert.Equal(2, rows.BinarySearch("c", new myBinarySearchRows_String(0)));
 			Assert.True(rows.BinarySearch("bb", new myBinarySearchRows_String(0)) < 0);
+			Assert.Equal(1, Rows(new object[] { null }, new object[] { "b" }).BinarySearch("b", new myBinarySearchRows_String(0)));
 		}
 
 		[Fact]
