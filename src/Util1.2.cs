@@ -468,8 +468,16 @@ namespace MyUtilSpace
 
              if (!DoCommandsGeneral(true, true, true, null, null, ref nErrorCode, ref strErrorMsg, arrStrSql, arrSqlType, ref arrReturnSqlResults, ref nRowsAffected, arrStrSqlVals, ref arrArrValReturns, ref ArrArrTitles))
              {
+                 if (strErrorMsg.Length > 0)
+                 {
+                     if (MyValues.m_formParent == null)
+                         System.Windows.Forms.MessageBox.Show(strErrorMsg);
+                     else
+                         System.Windows.Forms.MessageBox.Show(MyValues.m_formParent, strErrorMsg);
+                 }
                  return false;
              }
+             nNumRowsAffected = (int)nRowsAffected;
              return true;
          }
 
@@ -489,7 +497,7 @@ namespace MyUtilSpace
             {
                 return false;
             }
-            if (arrArrValReturns == null || arrArrValReturns.Length == 0)
+            if (arrArrValReturns == null || arrArrValReturns.Length == 0 || arrArrValReturns[0].Count == 0)
                 return false;
 
             objArr = (object[])arrArrValReturns[0][0];
@@ -572,6 +580,8 @@ namespace MyUtilSpace
                     listBox.DisplayMember = "ItemText";
                     listBox.ValueMember = "ItemID";
                 }
+                else
+                    return false;
             }
             catch (Exception exc)
             {
@@ -579,6 +589,7 @@ namespace MyUtilSpace
                     System.Windows.Forms.MessageBox.Show(exc.Message);
                 else
                     System.Windows.Forms.MessageBox.Show(MyValues.m_formParent, exc.Message);
+                return false;
             }
             return true;
         }
@@ -800,7 +811,7 @@ namespace MyUtilSpace
                 str1 = strFormName1.Substring(0, i);
             string str2 = strFormName1.Substring(i);
             string str3;
-            str3 = Convert.ToString(Convert.ToInt64(str2) + ((long)1));
+            str3 = Convert.ToString(Util1.ConvertToInt64(str2) + ((long)1));
             str3.Trim();
             while (str3.Length < str2.Length)
             {
@@ -829,7 +840,7 @@ namespace MyUtilSpace
                 str1 = strLastInvoiceNum.Substring(0, i);
             string str2 = strLastInvoiceNum.Substring(i);
             string str3;
-            str3 = Convert.ToString(Convert.ToInt64(str2) + ((long)1));
+            str3 = Convert.ToString(Util1.ConvertToInt64(str2) + ((long)1));
             str3.Trim();
             while (str3.Length < str2.Length)
             {
@@ -963,10 +974,12 @@ namespace MyUtilSpace
                 }
                 if (nBreak == 0)
                     nBreak = nSpace;
+                if (nBreak <= n)
+                    nBreak = n + nLen; // no break within reach: cut at the full length
 
                 arrRet.Add(strData.Substring(n, nBreak - n));
                 n = nBreak;
-                while (strData[n] == '\r' || strData[n] == '\n' || strData[n] == ' ' || strData[n] == '\t')
+                while (n < strData.Length && (strData[n] == '\r' || strData[n] == '\n' || strData[n] == ' ' || strData[n] == '\t'))
                 {
                     n++;
                 }

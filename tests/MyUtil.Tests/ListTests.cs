@@ -128,6 +128,8 @@ namespace MyUtil.Tests
 			Assert.Equal(new object[] { new string('a', 30) + " " + new string('b', 10), new string('c', 20) }, arrLines.ToArray());
 			arrLines = UtilThisApp.SplitStrDB_Message(new string('a', 30) + " " + new string('b', 30), 40);
 			Assert.Equal(new object[] { new string('a', 30), new string('b', 30) }, arrLines.ToArray());
+			Assert.Equal(new object[] { new string('a', 20), new string('a', 5) }, UtilThisApp.SplitStrDB_Message(new string('a', 25), 20).ToArray());
+			Assert.Single(UtilThisApp.SplitStrDB_Message(new string('a', 30) + new string(' ', 30), 40));
 
 			Assert.Equal("f(x) 'q'", UtilThisApp.FormatStrForDB("f{x} \"q\""));
 			Assert.Equal("INV0100", UtilThisApp.GetNextInvoiceNo("INV0099"));

@@ -239,6 +239,7 @@ namespace MyUtil.Tests
 			object[] row = null;
 			Assert.True(UtilThisApp.GetTopRecord("SELECT NAME, VALUE FROM UTIL WHERE VALUE = 2", ref row));
 			Assert.Equal(new object[] { "B", 2 }, row);
+			Assert.False(UtilThisApp.GetTopRecord("SELECT NAME, VALUE FROM UTIL WHERE VALUE = 9", ref row));
 			int nID = 0;
 			Assert.True(UtilThisApp.DoInsertCommand("SELECT 7", "INSERT INTO ProductTable (ProductName) VALUES ('Cloud')", "SELECT max(ProductID) FROM ProductTable", ref nID));
 			Assert.Equal(4, nID);
