@@ -459,7 +459,7 @@ namespace MyUtilSpace
 				str = str.Replace(" ", null);
 				str = str.Replace(",", null);
 			}
-			str.Replace(',', ' ');
+			str = str.Replace(',', ' ');
 			decimal dc;
 			dc = new decimal();
 			try {
@@ -761,12 +761,13 @@ namespace MyUtilSpace
 		public static bool WriteStringToFile(string strText, string strFilePath)
 		{
 			try {
-				FileStream fs = File.Create(strFilePath);
-				BinaryWriter w = new BinaryWriter(fs);
-				byte [] arrBytes = System.Text.Encoding.ASCII.GetBytes(strText);
-				w.Write(arrBytes);
-				w.Close();
-				fs.Close();
+				using (FileStream fs = File.Create(strFilePath)) {
+					BinaryWriter w = new BinaryWriter(fs);
+					byte [] arrBytes = System.Text.Encoding.UTF8.GetBytes(strText);
+					w.Write(arrBytes);
+					w.Close();
+					fs.Close();
+				}
 			}
 			catch (Exception e) {
 				if (MyValues.m_formParent == null)
@@ -782,10 +783,11 @@ namespace MyUtilSpace
 		public static bool AppendStringToFile(string strText, string strFilePath)
 		{
 			try {
-				StreamWriter sw = File.AppendText(strFilePath);
-				sw.WriteLine(strText);
-				sw.Flush();
-				sw.Close();
+				using (StreamWriter sw = File.AppendText(strFilePath)) {
+					sw.WriteLine(strText);
+					sw.Flush();
+					sw.Close();
+				}
 			}
 			catch (Exception e) {
 				if (MyValues.m_formParent == null)

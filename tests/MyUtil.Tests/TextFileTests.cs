@@ -10,11 +10,11 @@ namespace MyUtil.Tests
 		public void WriteAppendRead()
 		{
 			string strPath = Path.Combine(Path.GetTempPath(), "myutil_text_" + System.Guid.NewGuid() + ".txt");
-			Assert.True(Util1.WriteStringToFile("first line\r\n", strPath));
+			Assert.True(Util1.WriteStringToFile("first line, café\r\n", strPath));
 			Assert.True(Util1.AppendStringToFile("second line", strPath));
 			string strText = null;
 			Assert.True(Util1.ReadTextFileToString(ref strText, strPath));
-			Assert.Equal("first line\r\nsecond line" + System.Environment.NewLine, strText);
+			Assert.Equal("first line, café\r\nsecond line" + System.Environment.NewLine, strText);
 			File.Delete(strPath);
 		}
 
