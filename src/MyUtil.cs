@@ -669,6 +669,12 @@ public class CoderDecoderClass
 
 			if(bWriteIntoMap)
 			{
+				if(bReadName)
+				{
+					//a name without '=' has an empty value..
+					HTTPUnEscape2(szName,ref nNameCtr);
+					strName = new String(szName, 0, nNameCtr);
+				}
 				HTTPUnEscape2(szValue,ref nValueCtr);
      			String strValue = new  String(szValue, 0, nValueCtr);
 				if(nNameCtr != 0)

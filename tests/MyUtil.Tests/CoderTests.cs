@@ -99,6 +99,15 @@ namespace MyUtil.Tests
 		}
 
 		[Fact]
+		public void StringToMap_NameWithoutValue_IsItsOwnKey()
+		{
+			char[] arrIn = "flag&a=1&b".ToCharArray();
+			StringToStringDictionary map = new StringToStringDictionary();
+			Assert.True(new CoderDecoderClass().StringToMap(arrIn, arrIn.Length, ref map, null));
+			Assert.Equal(new string[] { "", "1", "" }, new string[] { map["flag"], map["a"], map["b"] });
+		}
+
+		[Fact]
 		public void StringToMap2_IgnoresTabsAndSplitsOnLines()
 		{
 			CoderDecoderClass coder = new CoderDecoderClass();
