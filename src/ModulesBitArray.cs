@@ -15,6 +15,11 @@ namespace MyUtilSpace
 
 		public void Set(int nIndex, bool bVal)
 		{
+			if (!bVal || m_a[nIndex])
+			{
+				m_a[nIndex] = bVal;
+				return;
+			}
 			m_a[nIndex] = bVal;
 			if (m_strDescription == null)
 			{

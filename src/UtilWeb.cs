@@ -219,6 +219,7 @@ namespace MyUtilSpace
                 string strReadCode = br.ReadString();
                 if (strReadCode != strCode)
                 {
+                    br.Close();
                     dlgThreadConnect.HideConnectDlg();
                     return false;
                 }
@@ -263,6 +264,7 @@ namespace MyUtilSpace
         public static bool GetDataList(string strSql, string strDB, string strPassword, ref System.Collections.ArrayList objArrArr, ref long nColCount, ref long nRowCount, ref string[] ArrTypes, ref string[] ArrTitles)
         {
             SecondThreadDialog dlgThreadConnect = new SecondThreadDialog();
+            WebResponse objResponse = null;
 
             try
             {
@@ -333,7 +335,7 @@ namespace MyUtilSpace
 
                 st.Close();
 
-                WebResponse objResponse = objRequest.GetResponse();
+                objResponse = objRequest.GetResponse();
                 
                 BufferedStream bufStream = new BufferedStream(objResponse.GetResponseStream());
 
@@ -394,6 +396,8 @@ namespace MyUtilSpace
             }
             catch (System.Exception err)
             {
+                if (objResponse != null)
+                    objResponse.Close();
                 dlgThreadConnect.HideConnectDlg();
 
                 if (MyValues.m_formParent == null)
@@ -715,6 +719,7 @@ namespace MyUtilSpace
             {
                 dlgThreadConnect = new SecondThreadDialog();
             }
+            System.Net.WebResponse objResponse = null;
 
             nRowsAffected = 0;
 
@@ -822,7 +827,7 @@ namespace MyUtilSpace
                 st.Close();
                 
                 // now read the return
-                System.Net.WebResponse objResponse = objRequest.GetResponse();
+                objResponse = objRequest.GetResponse();
                 BufferedStream bufStream = new BufferedStream(objResponse.GetResponseStream());
 
 
@@ -926,6 +931,8 @@ namespace MyUtilSpace
             }
             catch (System.Exception err)
             {
+                if (objResponse != null)
+                    objResponse.Close();
                 if (dlgThreadConnect != null)
                     dlgThreadConnect.HideConnectDlg();
 
