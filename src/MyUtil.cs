@@ -729,7 +729,7 @@ public class CoderDecoderClass
 				case '&':
 				case '\r':
 				case '\n':
-					if(nValueCtr>0 && nNameCtr>0)//be careful..
+					if(nNameCtr>0)//be careful..
 					{
 						bWriteIntoMap = true;
 					}

@@ -111,13 +111,14 @@ namespace MyUtil.Tests
 		public void StringToMap2_IgnoresTabsAndSplitsOnLines()
 		{
 			CoderDecoderClass coder = new CoderDecoderClass();
-			char[] arrIn = "Name\t= Jane \r\nCity=Oslo&Zip=0150\n".ToCharArray();
+			char[] arrIn = "Name\t= Jane \r\nflag\nCity=Oslo&Zip=0150\n".ToCharArray();
 			StringToStringDictionary map = new StringToStringDictionary();
 			Assert.True(coder.StringToMap2(arrIn, arrIn.Length, ref map));
 			Assert.Equal("Jane", map["Name"]);
 			Assert.Equal("Oslo", map["City"]);
 			Assert.Equal("0150", map["Zip"]);
-			Assert.Equal(3, map.Count);
+			Assert.Equal("", map["flag"]);
+			Assert.Equal(4, map.Count);
 		}
 
 		[Fact]
