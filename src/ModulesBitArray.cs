@@ -15,12 +15,12 @@ namespace MyUtilSpace
 
 		public void Set(int nIndex, bool bVal)
 		{
-			if (!bVal || m_a[nIndex])
+			bool bWasSet = m_a[nIndex];
+			m_a[nIndex] = bVal;
+			if (!bVal || bWasSet)
 			{
-				m_a[nIndex] = bVal;
 				return;
 			}
-			m_a[nIndex] = bVal;
 			if (m_strDescription == null)
 			{
 				m_strDescription = m_ModuleNames[nIndex];
