@@ -374,11 +374,11 @@ namespace MyUtilSpace
                                         //
                                         if (oo != null)
                                         {
-                                            int nYyMmDdqTkn2 = Util1.ConvertToInt32(oo);
+                                            int nSSNCounter = Util1.ConvertToInt32(oo);
                                             Decimal nSSN;
                                             //
                                             SerialNumberUtils ss = new SerialNumberUtils();
-                                            nSSN = ss.GenerateNewSSN(nSN, nYyMmDdqTkn2);
+                                            nSSN = ss.GenerateNewSSN(nSN, nSSNCounter);
                                             if (nSSN == Decimal.Zero)
                                             {
                                                 return false;

@@ -102,13 +102,13 @@ public class CoderDecoderClass
 	//--------------------------------------------//
 	private char x2c_V0(char m, char l)
 	{
-		int i32, lo32;
+		int hi32, lo32;
 		if('A'<=m && m<='F')
-			i32 = ((int)m) - ((int)'A') + 10;
+			hi32 = ((int)m) - ((int)'A') + 10;
 		else if('a'<=m && m <='f')
-			i32 = ((int)m) - ((int)'a') + 10;
+			hi32 = ((int)m) - ((int)'a') + 10;
 		else
-			i32 = ((int)m) - 48;
+			hi32 = ((int)m) - 48;
 		if('A'<=l && l<='F')
 			lo32 = ((int)l) - ((int)'A') + 10;
 		else if('a'<=l && l <='f')
@@ -116,19 +116,18 @@ public class CoderDecoderClass
 		else
 			lo32 = ((int)l) - 48;
 
-		i32 = i32*16+lo32;
-		return (char)i32;
+		hi32 = hi32*16+lo32;
+		return (char)hi32;
 	}
 	//--------------------------------------------//
 	private void c2x_V0(char inValue, char[] digits)
 	{
-		int const_number_16=16;
-		int i32 = ((byte)inValue) / const_number_16;
-		int lo32 = ((byte)inValue) % const_number_16;
-		if(i32<10)
-			digits[0] = (char)(i32+48);
+		int hi32 = ((byte)inValue) / 16;
+		int lo32 = ((byte)inValue) % 16;
+		if(hi32<10)
+			digits[0] = (char)(hi32+48);
 		else
-			digits[0] = (char)(i32-10+65);
+			digits[0] = (char)(hi32-10+65);
 		if(lo32<10)
 			digits[1] = (char)(lo32+48);
 		else
@@ -182,16 +181,16 @@ public class CoderDecoderClass
 		int hi = ((int)inValue) / 256;
 		int lo = ((int)inValue) % 256;
 
-		int i32 = hi / 16;
+		int hi32 = hi / 16;
 		int lo32 = hi % 16;
 
 		int hi16 = lo / 16;
 		int lo16 = lo % 16;
 
-		if(i32<10)
-			digits[0] = (char)(i32+48);
+		if(hi32<10)
+			digits[0] = (char)(hi32+48);
 		else
-			digits[0] = (char)(i32-10+65);
+			digits[0] = (char)(hi32-10+65);
 		if(lo32<10)
 			digits[1] = (char)(lo32+48);
 		else

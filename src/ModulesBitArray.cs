@@ -175,14 +175,14 @@ namespace MyUtilSpace
 		public static bool LoadModulesNames(bool bServerDB, string strDbName, string strDbPassword)
 		{
 			string[] arrCommands = new string[] {" SELECT ProductID, ProductName, ProductVersion, PType, ModuleNumber FROM ProductTable order by ModuleNumber; "};
-			int result = 0;
-			string errMsg = "";
-			object[] arrParms = null;
+			int nErrorCode = 0;
+			string strErrorMsg = "";
+			object[] arrReturnSqlResults = null;
 			long nRecordsAffected = 0;
 			ArrayList [] ArrArrArrRes = null;
-			object[] objArrResultingArrLen = null;
-			bool bFirstGetVersionPrj = false;
-			if (UtilThisApp.DoCommandsGeneral(bFirstGetVersionPrj, (strDbName == null || strDbName.Length == 0), bServerDB, strDbName, strDbPassword, ref result, ref errMsg, null, null, ref arrParms, ref nRecordsAffected, arrCommands, ref ArrArrArrRes, ref objArrResultingArrLen) == false)
+			object[] ArrArrTitles = null;
+			bool bShowSecondThreadDlg = false;
+			if (UtilThisApp.DoCommandsGeneral(bShowSecondThreadDlg, (strDbName == null || strDbName.Length == 0), bServerDB, strDbName, strDbPassword, ref nErrorCode, ref strErrorMsg, null, null, ref arrReturnSqlResults, ref nRecordsAffected, arrCommands, ref ArrArrArrRes, ref ArrArrTitles) == false)
 			{
 				return false;
 			}

@@ -84,7 +84,7 @@ namespace MyUtilSpace
 		private Int32 m_nRowCount;
 		private Int32 m_nColCount;
 		private string[] m_strArrTitles;
-		private string[] m_wArrTypes;
+		private string[] m_strArrTypes;
 		private object[] m_ptrArrData;
 
 		public SimDbData ()
@@ -101,7 +101,7 @@ namespace MyUtilSpace
 			m_nRowCount = 0;
 			m_nColCount = 0;
 			m_strArrTitles = null;
-			m_wArrTypes = null;
+			m_strArrTypes = null;
 			m_ptrArrData = null;
 		}
 
@@ -119,13 +119,13 @@ namespace MyUtilSpace
 
 			// Title, Types 설정
 			m_strArrTitles = new string[m_nColCount];
-			m_wArrTypes = new string[m_nColCount];
+			m_strArrTypes = new string[m_nColCount];
 			m_ptrArrData = new object[m_nRowCount];
 			Int32 k;
 			for (k = 0; k < m_nColCount; k++)
 			{
 				m_strArrTitles [k] = rd.GetName (k);
-				m_wArrTypes [k] = rd.GetDataTypeName (k);
+				m_strArrTypes [k] = rd.GetDataTypeName (k);
 			}
 
 			// 전체 설정

@@ -794,22 +794,22 @@ namespace MyUtilSpace
                 return false; //no invoice  number in DB
             }
 
-            string strFormName1 = objLastInvoice.ToString();
-            int nLen = strFormName1.Length;
+            string strLastInvoiceNum = objLastInvoice.ToString();
+            int nLen = strLastInvoiceNum.Length;
             if (nLen == 0)
                 return false;
 
             int i = nLen - 1;
             for (; i >= 0; i--)
             {
-                if (!Char.IsNumber(strFormName1[i]))
+                if (!Char.IsNumber(strLastInvoiceNum[i]))
                     break;
             }
             i++;
             string str1 = "";
             if (i > 0)
-                str1 = strFormName1.Substring(0, i);
-            string str2 = strFormName1.Substring(i);
+                str1 = strLastInvoiceNum.Substring(0, i);
+            string str2 = strLastInvoiceNum.Substring(i);
             string str3;
             str3 = Convert.ToString(Util1.ConvertToInt64(str2) + ((long)1));
             str3.Trim();
