@@ -160,7 +160,7 @@ namespace MyUtilSpace
                 string szCommand = "SyncTable";
 
                 //assign values to parameters
-                HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create("http://www.remote-calc.example/icasp/pa10.aspx?" + szCommand);
+                HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(m_strBaseUrl + m_strKeyProgram + "?" + szCommand);
 
 				WebProxy wProxy = null;
                 if (m_bUseProxy)
@@ -277,7 +277,7 @@ namespace MyUtilSpace
                 string szCommand = "GetDataList";
 
                 //assign values to parameters
-                System.Net.WebRequest objRequest = WebRequest.Create("http://www.remote-calc.example/icasp/pa10.aspx?" + szCommand);
+                System.Net.WebRequest objRequest = WebRequest.Create(m_strBaseUrl + m_strKeyProgram + "?" + szCommand);
 
 				WebProxy wProxy = null;
                 if (m_bUseProxy)
@@ -434,7 +434,7 @@ namespace MyUtilSpace
                 string szCommand = "LogMessage1";
 
                 //assign values to parameters
-                System.Net.WebRequest objRequest = WebRequest.Create("http://www.remote-calc.example/icasp/pa10.aspx?" + szCommand);
+                System.Net.WebRequest objRequest = WebRequest.Create(m_strBaseUrl + m_strKeyProgram + "?" + szCommand);
 
 				WebProxy wProxy = null;
                 if (m_bUseProxy)
@@ -535,7 +535,7 @@ namespace MyUtilSpace
                 string szCommand = "DoCommands";
 
                 //assign values to parameters
-                System.Net.WebRequest objRequest = WebRequest.Create("http://www.remote-calc.example/icasp/pa10.aspx/?" + szCommand);
+                System.Net.WebRequest objRequest = WebRequest.Create(m_strBaseUrl + m_strKeyProgram + "/?" + szCommand);
 
 				WebProxy wProxy = null;
                 if (m_bUseProxy)
@@ -614,7 +614,6 @@ namespace MyUtilSpace
 
                 WebResponse objResponse = objRequest.GetResponse();
                
-				int contentLength = (int)objResponse.ContentLength;
                 BufferedStream bufStream = new BufferedStream(objResponse.GetResponseStream());
 
 
@@ -1230,10 +1229,7 @@ namespace MyUtilSpace
             }
             else
             {
-                int nReturnLength = strReturnData.Length;
-
-                string strlog = strReturnData;
-                if (strlog.StartsWith("status=MailSent"))
+                if (strReturnData.StartsWith("status=MailSent"))
                 {
                     return true;
                 }
@@ -1258,7 +1254,7 @@ namespace MyUtilSpace
             try
             {
                 //assign values to parameters
-                System.Net.WebRequest objRequest = WebRequest.Create("http://www.remote-calc.example/icasp/pa10.aspx/?" + szCommand);
+                System.Net.WebRequest objRequest = WebRequest.Create(m_strBaseUrl + m_strKeyProgram + "/?" + szCommand);
 
                 WebProxy wProxy = null;
                 if (UtilWeb.m_bUseProxy)
@@ -1316,14 +1312,13 @@ namespace MyUtilSpace
 
                 WebResponse objResponse = objRequest.GetResponse();
 
-                int contentLength = (int)objResponse.ContentLength;
                 BufferedStream bufStream = new BufferedStream(objResponse.GetResponseStream());
 
 
                 StringToStringDictionary mapParamToValueIn = new StringToStringDictionary();
 
                 CoderDecoderClass coder1 = new CoderDecoderClass(INTERNETCONNECT_VERSION);
-                if (coder1.parse_stream(szCommand, bufStream, ref mapParamToValueIn, true, CodeType.Type1, (string)null))
+                if (coder1.parse_stream(szCommand, bufStream, ref mapParamToValueIn, true, CodeType.Type1, null))
                 {
                     if (mapParamToValueIn.Contains("status") && mapParamToValueIn.Contains("code") && mapParamToValueIn["status"] == "ACCEPTED" && mapParamToValueIn["code"] == strtick)
                     {
@@ -1393,7 +1388,7 @@ namespace MyUtilSpace
             try
             {
                 //assign values to parameters
-                System.Net.WebRequest objRequest = WebRequest.Create("http://www.remote-calc.example/icasp/pa10.aspx/?" + szCommand);
+                System.Net.WebRequest objRequest = WebRequest.Create(m_strBaseUrl + m_strKeyProgram + "/?" + szCommand);
 
                 WebProxy wProxy = null;
                 if (UtilWeb.m_bUseProxy)
@@ -1451,7 +1446,6 @@ namespace MyUtilSpace
 
                 WebResponse objResponse = objRequest.GetResponse();
 
-                int contentLength = (int)objResponse.ContentLength;
                 BufferedStream bufStream = new BufferedStream(objResponse.GetResponseStream());
 
 
