@@ -973,14 +973,14 @@ namespace MyUtilSpace
                 }
                 else
                 {
-                    b.Write((string)"");
+                    b.Write("");
                 }
             }
             else if (t == TypeCode.Int32)
             {
                 if (!bEmpty)
                 {
-                    b.Write((int)(object)obj);
+                    b.Write((int)obj);
                 }
                 else
                 {
@@ -991,7 +991,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((Int64)(object)obj);
+                    b.Write((Int64)obj);
                 }
                 else
                 {
@@ -1002,7 +1002,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((decimal)(object)obj);
+                    b.Write((decimal)obj);
                 }
                 else
                 {
@@ -1013,7 +1013,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((double)(object)obj);
+                    b.Write((double)obj);
                 }
                 else
                 {
@@ -1024,7 +1024,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((float)(object)obj);
+                    b.Write((float)obj);
                 }
                 else
                 {
@@ -1035,7 +1035,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((UInt64)(object)obj);
+                    b.Write((UInt64)obj);
                 }
                 else
                 {
@@ -1046,7 +1046,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((UInt32)(object)obj);
+                    b.Write((UInt32)obj);
                 }
                 else
                 {
@@ -1057,7 +1057,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((UInt16)(object)obj);
+                    b.Write((UInt16)obj);
                 }
                 else
                 {
@@ -1068,18 +1068,18 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((bool)(object)obj);
+                    b.Write((bool)obj);
                 }
                 else
                 {
-                    b.Write((Boolean)false);
+                    b.Write(false);
                 }
             }
             else if (t == TypeCode.Char)
             {
                 if (!bEmpty)
                 {
-                    b.Write((char)(object)obj);
+                    b.Write((char)obj);
                 }
                 else
                 {
@@ -1090,7 +1090,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((byte)(object)obj);
+                    b.Write((byte)obj);
                 }
                 else
                 {
@@ -1101,7 +1101,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((Int16)(object)obj);
+                    b.Write((Int16)obj);
                 }
                 else
                 {
@@ -1112,7 +1112,7 @@ namespace MyUtilSpace
             {
                 if (!bEmpty)
                 {
-                    b.Write((sbyte)(object)obj);
+                    b.Write((sbyte)obj);
                 }
                 else
                 {
@@ -1141,59 +1141,59 @@ namespace MyUtilSpace
         {
             if (t == TypeCode.String)
             {
-                obj = (object)b.ReadString();
+                obj = b.ReadString();
             }
             else if (t == TypeCode.Int32)
             {
-                obj = (object)b.ReadInt32();
+                obj = b.ReadInt32();
             }
             else if (t == TypeCode.Int64)
             {
-                obj = (object)b.ReadInt64();
+                obj = b.ReadInt64();
             }
             else if (t == TypeCode.Decimal)
             {
-                obj = (object)b.ReadDecimal();
+                obj = b.ReadDecimal();
             }
             else if (t == TypeCode.Double)
             {
-                obj = (object)b.ReadDouble();
+                obj = b.ReadDouble();
             }
             else if (t == TypeCode.Single)
             {
-                obj = (object)b.ReadSingle();
+                obj = b.ReadSingle();
             }
             else if (t == TypeCode.UInt64)
             {
-                obj = (object)b.ReadUInt64();
+                obj = b.ReadUInt64();
             }
             else if (t == TypeCode.UInt32)
             {
-                obj = (object)b.ReadUInt32();
+                obj = b.ReadUInt32();
             }
             else if (t == TypeCode.UInt16)
             {
-                obj = (object)b.ReadUInt16();
+                obj = b.ReadUInt16();
             }
             else if (t == TypeCode.Boolean)
             {
-                obj = (object)b.ReadBoolean();
+                obj = b.ReadBoolean();
             }
             else if (t == TypeCode.Char)
             {
-                obj = (object)b.ReadChar();
+                obj = b.ReadChar();
             }
             else if (t == TypeCode.Byte)
             {
-                obj = (object)b.ReadByte();
+                obj = b.ReadByte();
             }
             else if (t == TypeCode.Int16)
             {
-                obj = (object)b.ReadInt16();
+                obj = b.ReadInt16();
             }
             else if (t == TypeCode.SByte)
             {
-                obj = (object)b.ReadSByte();
+                obj = b.ReadSByte();
             }
             else
             {
@@ -1215,9 +1215,9 @@ namespace MyUtilSpace
             if (rd != null) numOfCols = rd.FieldCount;
             // this will hold the counter value, we don't have it yet
             // the value will be required when we deserialize
-            b.Write((int)numOfRows);
+            b.Write(numOfRows);
             // number of columns
-            b.Write((int)numOfCols);
+            b.Write(numOfCols);
             if (rd == null || numOfCols <= 0)
             {
                 return false;
@@ -1261,14 +1261,14 @@ namespace MyUtilSpace
                         }
                         else
                         {
-                            b.Write((string)"");
+                            b.Write("");
                         }
                     }
                     else if (tt == TypeCode.Int32)
                     {
                         if (!bEmpty)
                         {
-                            b.Write((int)(object)oo);
+                            b.Write((int)oo);
                         }
                         else
                         {
@@ -1279,7 +1279,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((Int64)(object)oo);
+                            b.Write((Int64)oo);
                         }
                         else
                         {
@@ -1290,7 +1290,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((decimal)(object)oo);
+                            b.Write((decimal)oo);
                         }
                         else
                         {
@@ -1301,7 +1301,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((double)(object)oo);
+                            b.Write((double)oo);
                         }
                         else
                         {
@@ -1312,7 +1312,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((float)(object)oo);
+                            b.Write((float)oo);
                         }
                         else
                         {
@@ -1323,7 +1323,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((UInt64)(object)oo);
+                            b.Write((UInt64)oo);
                         }
                         else
                         {
@@ -1334,7 +1334,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((UInt32)(object)oo);
+                            b.Write((UInt32)oo);
                         }
                         else
                         {
@@ -1345,7 +1345,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((UInt16)(object)oo);
+                            b.Write((UInt16)oo);
                         }
                         else
                         {
@@ -1356,18 +1356,18 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((bool)(object)oo);
+                            b.Write((bool)oo);
                         }
                         else
                         {
-                            b.Write((Boolean) false);
+                            b.Write(false);
                         }
                     }
                     else if (tt == TypeCode.Char)
                     {
                         if (!bEmpty)
                         {
-                            b.Write((char)(object)oo);
+                            b.Write((char)oo);
                         }
                         else
                         {
@@ -1378,7 +1378,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((byte)(object)oo);
+                            b.Write((byte)oo);
                         }
                         else
                         {
@@ -1389,7 +1389,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((Int16)(object)oo);
+                            b.Write((Int16)oo);
                         }
                         else
                         {
@@ -1400,7 +1400,7 @@ namespace MyUtilSpace
                     {
                         if (!bEmpty)
                         {
-                            b.Write((sbyte)(object)oo);
+                            b.Write((sbyte)oo);
                         }
                         else
                         {
@@ -1426,7 +1426,7 @@ namespace MyUtilSpace
             }
             b.Seek(nPos, System.IO.SeekOrigin.Begin);
             // number of rows
-            b.Write((int)numOfRows);
+            b.Write(numOfRows);
             b.Seek(0, System.IO.SeekOrigin.End);
             return true;
         }
@@ -1477,7 +1477,6 @@ namespace MyUtilSpace
                 }
                 //
                 int j = 0;
-                j = 0;
                 for (; j < nRowCount; j++)
                 {
                     Object[] objArr1 = new Object[nColCount];
@@ -1548,7 +1547,7 @@ namespace MyUtilSpace
                             objArr1[i] = b.ReadString();
                         }
                     }
-                    objArrArr.Add((object)objArr1);
+                    objArrArr.Add(objArr1);
                 }
                 //
                 return true;
@@ -1697,12 +1696,12 @@ namespace MyUtilSpace
         {
             System.IO.BinaryWriter b = new System.IO.BinaryWriter(ms, System.Text.Encoding.Unicode);
             //
-            b.Write((string)strTableName);
-            b.Write((string)strInsertSql);
-            b.Write((string)strUpdateSql);
-            b.Write((string)strTestInsertUpdateSql);
-            b.Write((string)strReturnInsertSql);
-            b.Write((string)strReturnUpdateSql);
+            b.Write(strTableName);
+            b.Write(strInsertSql);
+            b.Write(strUpdateSql);
+            b.Write(strTestInsertUpdateSql);
+            b.Write(strReturnInsertSql);
+            b.Write(strReturnUpdateSql);
             //
             OleDbDataReader rd1 = null;
             if (!UtilThisApp.GetRecords_local(strLocalGetRecordSql,ref rd1))
@@ -1759,7 +1758,7 @@ namespace MyUtilSpace
             int numOfRets = objArrReturn.Count;
             
             System.IO.BinaryWriter b2 = new System.IO.BinaryWriter(msReturn,System.Text.Encoding.Unicode);
-            b2.Write((int)numOfRets);
+            b2.Write(numOfRets);
             int k;
             string strT = "";
             string strVal = "";
@@ -1800,7 +1799,7 @@ namespace MyUtilSpace
         //
         public static int Decode_byte(byte b)
         {
-            int bb = (int)b;
+            int bb = b;
             if (65 <= bb && bb <= 80)
             {
                 return bb - 65;
