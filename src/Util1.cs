@@ -26,8 +26,7 @@ namespace MyUtilSpace
 			int nLength = Win32.GetModuleFileName(IntPtr.Zero, nameByte, nameSize);
 			Char[] temp = new Char[nLength];
 			Array.Copy(nameByte, 0, temp, 0, nLength);
-			string path = new string(temp);
-			return path;
+			return new string(temp);
 		}
 
 		public static bool CheckEmptyControl (Control obj)
@@ -110,13 +109,13 @@ namespace MyUtilSpace
 					continue;
 				}
 				else if (ch >= '0' && ch <= '9') {
-					n += (uint)(((uint)ch - (uint)'0') * nValue);
+					n += ((uint)ch - (uint)'0') * nValue;
 				}
 				else if (ch >= 'a' && ch <= 'f') {
-					n += (uint)(((uint)ch - (uint)'a' + 10) * nValue);
+					n += ((uint)ch - (uint)'a' + 10) * nValue;
 				}
 				else if (ch >= 'A' && ch <= 'F') {
-					n += (uint)(((uint)ch - (uint)'A' + 10) * nValue);
+					n += ((uint)ch - (uint)'A' + 10) * nValue;
 				}
 				else {
 					break;
@@ -185,8 +184,7 @@ namespace MyUtilSpace
 			if (obj == null)
 				return 0;
 			try {
-				Int32 n = Convert.ToInt32(obj);
-				return n;
+				return Convert.ToInt32(obj);
 			}
 			catch (Exception)
 			{
@@ -199,8 +197,7 @@ namespace MyUtilSpace
 			if (obj == null)
 				return 0;
 			try {
-				UInt32 n = Convert.ToUInt32(obj);
-				return n;
+				return Convert.ToUInt32(obj);
 			}
 			catch (Exception)
 			{
@@ -213,8 +210,7 @@ namespace MyUtilSpace
 			if (obj == null)
 				return 0;
 			try {
-				Int64 n = Convert.ToInt64(obj);
-				return n;
+				return Convert.ToInt64(obj);
 			}
 			catch (Exception)
 			{
@@ -228,8 +224,7 @@ namespace MyUtilSpace
 			if (obj == null)
 				return 0;
 			try {
-				UInt64 n = Convert.ToUInt64(obj);
-				return n;
+				return Convert.ToUInt64(obj);
 			}
 			catch (Exception)
 			{
@@ -240,8 +235,7 @@ namespace MyUtilSpace
 		public static string ConvertToString_Hex(UInt32 u)
 		{
 			try {
-				string str = Convert.ToString((Int64)u, 16);
-				return str;
+				return Convert.ToString((Int64)u, 16);
 			}
 			catch (Exception)
 			{
@@ -255,8 +249,7 @@ namespace MyUtilSpace
 			if (obj == null)
 				return "";
 			try {
-				string str = obj.ToString();
-				return str;
+				return obj.ToString();
 			}
 			catch (Exception)
 			{
@@ -307,8 +300,7 @@ namespace MyUtilSpace
 			if (obj == null)
 				return false;
 			try {
-				bool b = Convert.ToBoolean(obj);
-				return b; 
+				return Convert.ToBoolean(obj);
 			}
 			catch (Exception)
 			{
@@ -321,8 +313,7 @@ namespace MyUtilSpace
 			if (obj == null)
 				return 0;
 			try {
-				double d = Convert.ToDouble(obj);
-				return d;
+				return Convert.ToDouble(obj);
 			}
 			catch (Exception)
 			{
@@ -335,8 +326,7 @@ namespace MyUtilSpace
 			if (obj == null)
 				return MyAppData.MyConstants.m_dtMinDate;
 			try {
-				DateTime dt = Convert.ToDateTime(obj);
-				return dt;
+				return Convert.ToDateTime(obj);
 			}
 			catch (Exception)
 			{
@@ -493,8 +483,7 @@ namespace MyUtilSpace
 				return 0;
 			try {
 				double d = Convert.ToDouble(obj);
-				int n = Convert.ToInt32(d);
-				return n;
+				return Convert.ToInt32(d);
 			}
 			catch (Exception) {
 				return 0;

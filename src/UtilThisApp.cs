@@ -811,7 +811,7 @@ namespace MyUtilSpace
                 str1 = strLastInvoiceNum.Substring(0, i);
             string str2 = strLastInvoiceNum.Substring(i);
             string str3;
-            str3 = Convert.ToString(Util1.ConvertToInt64(str2) + ((long)1));
+            str3 = Convert.ToString(Util1.ConvertToInt64(str2) + 1);
             str3.Trim();
             while (str3.Length < str2.Length)
             {
@@ -840,7 +840,7 @@ namespace MyUtilSpace
                 str1 = strLastInvoiceNum.Substring(0, i);
             string str2 = strLastInvoiceNum.Substring(i);
             string str3;
-            str3 = Convert.ToString(Util1.ConvertToInt64(str2) + ((long)1));
+            str3 = Convert.ToString(Util1.ConvertToInt64(str2) + 1);
             str3.Trim();
             while (str3.Length < str2.Length)
             {
