@@ -799,25 +799,7 @@ namespace MyUtilSpace
             if (nLen == 0)
                 return false;
 
-            int i = nLen - 1;
-            for (; i >= 0; i--)
-            {
-                if (!Char.IsNumber(strLastInvoiceNum[i]))
-                    break;
-            }
-            i++;
-            string str1 = "";
-            if (i > 0)
-                str1 = strLastInvoiceNum.Substring(0, i);
-            string str2 = strLastInvoiceNum.Substring(i);
-            string str3;
-            str3 = Convert.ToString(Util1.ConvertToInt64(str2) + 1);
-            str3.Trim();
-            while (str3.Length < str2.Length)
-            {
-                str3 = "0" + str3;
-            }
-            strInvoiceNumber = str1 + str3;
+            strInvoiceNumber = GetNextInvoiceNo(strLastInvoiceNum);
             return true;
         }
         static public string GetNextInvoiceNo(string strLastInvoiceNum)
